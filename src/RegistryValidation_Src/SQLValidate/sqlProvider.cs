@@ -29,10 +29,10 @@ namespace SQLValidate
 
             if (strproductversion != null && strproductversion != "")
             {
-                string[] array = strproductversion.Split(new[] { "." }, StringSplitOptions.None);
+                string[] versionParts = strproductversion.Split(new[] { "." }, StringSplitOptions.None);
                 
-                major = int.Parse(array[0]);
-                minor = int.Parse(array[1]);
+                major = int.Parse(versionParts[0]);
+                minor = int.Parse(versionParts[1]);
 
                 if (major < 10)
                 {
