@@ -78,10 +78,9 @@ namespace SQLValidate
                 builder.InitialCatalog = "master";
                 builder.UserID = _user;
                 builder.Password = _password;
-                string conectionstring = builder.ConnectionString;
 
                 _conn = new SqlConnection();
-                _conn.ConnectionString = conectionstring;
+                _conn.ConnectionString = builder.ConnectionString;
                 _conn.Open();
 
                 return true;
